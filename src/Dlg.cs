@@ -6,7 +6,7 @@ using System.Windows.Forms;
 class Dlg : Form {
     private Field input;
 
-    public static string Ask(IWin32Window owner, string title, string message, string inputValue, string ok, string cancel, bool danger) {
+    public static string Ask(IWin32Window owner, string title, string message, string inputValue, string ok, string cancel, bool danger = false) {
         using (Dlg d = new Dlg(owner, title, message, inputValue, ok, cancel, danger))
             return d.ShowDialog(owner) == DialogResult.OK ? (d.input != null ? d.input.Text.Trim() : "") : null;
     }

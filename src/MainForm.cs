@@ -834,7 +834,7 @@ class MainForm : Form
             HttpWebResponse resp = null;
             try
             {
-                var q = (HttpWebRequest)WebRequest.Create("https://service.example/app/code/usage/stream");
+                var q = (HttpWebRequest)WebRequest.Create(Melvatec.Server + "/app/code/usage/stream");
                 q.AllowAutoRedirect = false;
                 q.Headers["x-api-key"] = tok;
                 q.Accept = "text/event-stream";
@@ -996,7 +996,7 @@ class MainForm : Form
         if (ContainsFocus || !IsHandleCreated) return;       // nothing to attract when the user is here
         var f = new FLASHWINFO { hwnd = Handle, dwFlags = 0x0E /* caption | tray | timernofg */, uCount = 5 };
         f.cbSize = (uint)Marshal.SizeOf(f);
-        FlashWindowEx(ref f);
+        try { FlashWindowEx(ref f); } catch { }
     }
 
     static double Pct(Dictionary<string, object> d, string used, string budget)

@@ -239,7 +239,7 @@ class HomePage : Panel {
     SignOut.SetBounds(pw - pad - signW, T.P(22), signW, T.P(34));
     Lang.SetBounds(SignOut.Left - T.P(10) - lw, T.P(23), lw, T.P(32));
     OnTop.SetBounds(Lang.Left - T.P(14) - OnTop.Wanted, T.P(28), OnTop.Wanted, T.P(22));
-    var histW = T.W(History.Text, T.Bold) + T.P(52), renW = T.W(Renew.Text, T.Bold) + T.P(52);
+    int histW = T.W(History.Text, T.Bold) + T.P(52), renW = T.W(Renew.Text, T.Bold) + T.P(52);
     var navRight = OnTop.Left - T.P(18);
     History.IconOnly = Renew.IconOnly = histW + T.P(10) + renW > navRight - T.P(318);
     if (History.IconOnly) histW = renW = T.P(40);
