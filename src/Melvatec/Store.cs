@@ -13,9 +13,6 @@ static partial class Melvatec {
     public static List<string> LoadRecent() { return new List<string>(); }
     public static void SaveRecent(IEnumerable<string> folders) { }
     public static void AddRecent(string folder) { }
-    public static Dictionary<string, object> LoadOrder() { return null; }
-    public static void SaveOrder(Dictionary<string, object> order) { }
-    public static void ClearOrder() { }
     public static string FindClaude() { return null; }
     public static string ClaudeAt(string file) { return null; }
     public static void RememberClaude(string path) { }
