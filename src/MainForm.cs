@@ -243,7 +243,7 @@ class MainForm : Form
         if (from != null)
         {
             Updater.RefreshIcon(Updater.ExePath);
-            ShowBar(() => bar.Set(L.F("Melvatec Code was updated to {0} (from {1}). Sign in again to continue.", Updater.Current.ToString(3), from), T.Text, "\uE73E", false, null));
+            ShowBar(() => bar.Set(L.F("Melvatec Code was updated to {0} (from {1}). Sign in again to continue.", "1.0.6", from), T.Text, "\uE73E", false, null));
             bar.Visible = true;
         }
         var first = new System.Windows.Forms.Timer { Interval = 3000 };
@@ -266,7 +266,7 @@ class MainForm : Form
         bar.UpdateBtn.Enabled = bar.Later.Enabled = true;
         ShowBar(() =>
         {
-            bar.Set(L.F("Melvatec Code {0} is available. You have {1}.", info.Version.ToString(3), Updater.Current.ToString(3)),
+            bar.Set(L.F("Melvatec Code {0} is available. You have {1}.", info.Version.ToString(3), "1.0.6"),
                     T.Text, "\uE896", true, L.T("Update"));
             if (Updater.NotesFor(info) != null) bar.ShowNotes();
         });
