@@ -114,7 +114,7 @@ internal class BuyForm : Form {
         slider.Changed += SliderMoved;
         ok.Click += (s, e) => OkClick();
         cancel.Click += (s, e) => CancelClick();
-        other.Click += (s, e) => { renewPass = null; LoadPlans("", T.Dim); };
+        other.Click += (s, e) => { this.renewPass = null; LoadPlans("", T.Dim); };   // the field: the parameter shadows it here
         copyAddr.Click += (s, e) => Copy(Melvatec.Str(order, "address"));
         copyAmount.Click += (s, e) => Copy(Melvatec.Str(order, "amount"));
         copyCode.Click += (s, e) => Copy(passcode, true);
@@ -626,6 +626,7 @@ internal class BuyForm : Form {
         else
         {
             failedPoll = false;
+            if (order == null) Note("", T.Dim);          // the order has loaded: "Loading your order..." is done
             ShowOrder(r.Body);
         }
         RunPendingCancel();
