@@ -48,6 +48,10 @@ public class BuyTests
         return o;
     }
 
+    // The user's key press or click, through the control's own handler.
+    static void Input(Control c, string handler, EventArgs e) =>
+        c.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { e });
+
     static void Set(object o, string field, object v) =>
         o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(o, v);
 
@@ -66,25 +70,38 @@ public class BuyTests
                 // Daily tiers one per row; the balance steps share the last row (on $25); the budget plan is for renewals only.
                 Assert.Equal(new[] { "day-5", "day-15", "day-40", "payg-25" }, Ids(f));
                 Assert.Equal(new[] { "payg-10", "payg-25", "payg-50", "payg-100" }, Ui.Get<List<Dictionary<string, object>>>(f, "balances").Select(Id));
-                Assert.True(Ui.Get<Steps>(f, "slider").Visible);
                 Assert.Equal(0, Rows(f).Selected);
-                Pick(f, "payg-25");
-                Assert.True(Ui.Get<Steps>(f, "slider").Active);
+                // The slider (needs the real Steps): keys and the mouse move the row's plan; the sold-out step is marked.
+                var slider = Ui.Get<Steps>(f, "slider");
+                Assert.True(slider.Visible);
+                Assert.Equal(1, slider.Index);
+                Input(slider, "OnKeyDown", new KeyEventArgs(Keys.Right));
+                Assert.Equal("payg-50", Id(Rows(f).Items[3].Tag));
+                Assert.Equal(3, Rows(f).Selected);
+                Input(slider, "OnKeyDown", new KeyEventArgs(Keys.End));
+                Assert.Equal("$100  ·  " + L.T("Sold out"), slider.Value);
+                Assert.Equal(T.Warn, slider.ValueColor);
                 Name(f).Text = "Laptop";
+                Ok(f).PerformClick();
+                Assert.Equal(L.T("This plan is sold out."), Note(f));
+                Input(slider, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 30, 0));
+                Input(slider, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 0, 30, 0));
+                Assert.Equal("payg-10", Id(Rows(f).Items[3].Tag));
+                Assert.Equal("", Note(f));
                 Ok(f).PerformClick();
                 Ui.Until(() => Step(f) == "Pay");
                 var o = Order(f);
-                Assert.Equal("25", Melvatec.Str(o, "amount"));
+                Assert.Equal("10", Melvatec.Str(o, "amount"));
                 Assert.Equal(Melvatec.Str(o, "address"), Ui.Get<Field>(f, "addr").Text);
                 Assert.InRange(Ui.Get<long>(f, "deadline") - Melvatec.NowMs(), 29 * 60000, 30 * 60000);
                 Assert.True(Ui.Get<Btn>(f, "copyAddr").Visible && Ui.Get<Btn>(f, "copyAmount").Visible);
                 Assert.Equal(L.T("Cancel order"), Ui.Get<Btn>(f, "cancel").Text);
                 Assert.Equal(Melvatec.Str(o, "id"), Melvatec.Str(Melvatec.LoadOrder(), "id"));
 
-                Pay(o, "10");                                    // the page polls and shows the part that arrived
-                Ui.Until(() => Melvatec.Str(Order(f), "received") == "10");
+                Pay(o, "4");                                     // the page polls and shows the part that arrived
+                Ui.Until(() => Melvatec.Str(Order(f), "received") == "4");
                 Assert.Equal("Pay", Step(f));
-                Pay(o, "25");
+                Pay(o, "10");
                 Ui.Until(() => Step(f) == "Done");
                 pass = Ui.Get<string>(f, "passcode");
                 Assert.Equal(pass, Ui.Get<Field>(f, "code").Text);
@@ -101,7 +118,7 @@ public class BuyTests
     }
 
     [Fact]
-    public void ClosedOrderComesBackAndCancelAsksFirst()
+    public void CancelAsksFirstAndAClosedOrderComesBack()
     {
         using (var m = Ui.Main())
         {
@@ -110,8 +127,19 @@ public class BuyTests
             Open(buy, f =>
             {
                 Loaded(f);
-                Pick(f, "day-15");
                 Name(f).Text = "Desk";
+                Ok(f).PerformClick();
+                Ui.Until(() => Step(f) == "Pay");
+                var asked = false;
+                Ui.OnDialog<Dlg>(d => { asked = true; Ui.All<Btn>(d).Single(b => b.Text == L.T("Cancel order")).PerformClick(); });
+                Ui.Get<Btn>(f, "cancel").PerformClick();
+                Assert.True(asked);
+                Assert.Equal(DialogResult.None, f.DialogResult); // back to the plans: the window stays open
+                Ui.Until(() => Step(f) == "Plans");
+                Loaded(f);
+                Assert.Equal(L.T("Order cancelled."), Note(f));
+                Assert.Null(Melvatec.LoadOrder());
+                Pick(f, "day-15");
                 Ok(f).PerformClick();
                 Ui.Until(() => Step(f) == "Pay");
                 id = Melvatec.Str(Order(f), "id");
@@ -124,15 +152,7 @@ public class BuyTests
                 Assert.Equal(id, Melvatec.Str(Order(f), "id"));
                 Assert.Equal("Desk", Ui.Get<string>(f, "orderName"));
                 Assert.Equal("", Note(f));                      // not "Loading your order..." over the pay page's hint
-                var asked = false;
-                Ui.OnDialog<Dlg>(d => { asked = true; Ui.All<Btn>(d).Single(b => b.Text == L.T("Cancel order")).PerformClick(); });
-                Ui.Get<Btn>(f, "cancel").PerformClick();
-                Assert.True(asked);
-                Loaded(f);
-                Assert.Equal("Plans", Step(f));
-                Assert.Equal(L.T("Order cancelled."), Note(f));
             });
-            Assert.Null(Melvatec.LoadOrder());
         }
     }
 
