@@ -11,6 +11,8 @@ class Btn : Painted, IButtonControl {
     public string Glyph { get { return glyph; } set { glyph = value; Invalidate(); } }
     /// <summary>Glyph only; the text stays the accessible name.</summary>
     public bool IconOnly { get { return iconOnly; } set { iconOnly = value; Invalidate(); } }
+    // Kept, not applied: the callers close their forms in Click, and a CancelButton given Cancel by its form may
+    // later become BuyForm's "Cancel order", which must not close the window.
     public DialogResult DialogResult { get; set; }
 
     public Btn(string text, Kind kind) {
@@ -19,11 +21,6 @@ class Btn : Painted, IButtonControl {
     }
     public void NotifyDefault(bool value) { }
     public void PerformClick() { if (Enabled && Visible) OnClick(EventArgs.Empty); }
-    protected override void OnClick(EventArgs e) {
-        base.OnClick(e);
-        Form f = FindForm();
-        if (f != null && DialogResult != DialogResult.None) f.DialogResult = DialogResult;
-    }
 
     protected override void OnTextChanged(EventArgs e) { Invalidate(); base.OnTextChanged(e); }
     protected override void OnEnabledChanged(EventArgs e) { hover = down = false; Invalidate(); base.OnEnabledChanged(e); }
