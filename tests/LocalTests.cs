@@ -135,9 +135,9 @@ public class LocalTests
             home.Open.PerformClick();
             Ui.Until(() => File.Exists(fake + ".set") && new FileInfo(fake + ".set").Length > 0);
             Assert.Equal(dir, File.ReadAllText(fake + ".cwd").Trim());
-            var env = Melvatec.Obj(Melvatec.Obj(new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(File.ReadAllText(fake + ".set")))["env"]);
-            Assert.Equal(Ui.Stub.Url + "/app/code", env["ANTHROPIC_BASE_URL"]);
-            Assert.Equal("tok-open", env["ANTHROPIC_API_KEY"]);
+            var set = Melvatec.Obj(new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(File.ReadAllText(fake + ".set")));
+            Assert.Equal(Ui.Stub.Url + "/app/code", Melvatec.Str(Melvatec.Obj(set["env"]), "ANTHROPIC_BASE_URL"));
+            Assert.Equal("echo tok-open", set["apiKeyHelper"]);
             Assert.Equal("Claude Code is running in 1 window.", Status(home));
             Assert.Equal(dir, Melvatec.LoadRecent()[0]);
             Assert.Single(Directory.GetFiles(Melvatec.Dir, "launch-*"));
@@ -235,5 +235,13 @@ public class LocalTests
         Assert.Equal(fake, Melvatec.ClaudeAt(fake));
         Assert.Null(Melvatec.ClaudeAt("/bin/echo"));                   // answers, but is not Claude Code
         Assert.Null(Melvatec.ClaudeAt(Path.Combine(Ui.Home, "missing")));
+    }
+
+    [Fact]
+    public void StartClaudeRefusesATokenAShellWouldRun()
+    {
+        string file = "";
+        Assert.Throws<ArgumentException>(() => Melvatec.StartClaude(Fake(), Ui.Home, "t; touch pwned", out file));
+        Assert.Null(file);
     }
 }

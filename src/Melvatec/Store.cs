@@ -92,21 +92,27 @@ static partial class Melvatec {
 
     /// <summary>
     /// Starts Claude Code in its own window, working in <paramref name="folder"/>, talking to this server with the
-    /// session's token as its key. Those go through a settings file of this launch only (a command line is visible
-    /// to every process); the caller deletes it with <see cref="DeleteLaunchFile"/> when Claude Code exits.
+    /// session's token as its key. Those go through a settings file of this launch only; the caller deletes it with
+    /// <see cref="DeleteLaunchFile"/> when Claude Code exits.
     /// </summary>
     public static Process StartClaude(string path, string folder, string token, out string settingsFile) {
+        settingsFile = null;
+        // The key goes through apiKeyHelper, a shell command: ANTHROPIC_API_KEY would make Claude Code ask the
+        // user to approve every new session's key. So the token must be nothing a shell would read as more.
+        if (!System.Text.RegularExpressions.Regex.IsMatch(token ?? "", "^[A-Za-z0-9._~+/=-]+$")) throw new ArgumentException("token");
         Directory.CreateDirectory(Dir);
         var f = settingsFile = Path.Combine(Dir, "launch-" + Guid.NewGuid().ToString("N") + ".json");
-        File.WriteAllText(f, Ser.Serialize(new Dictionary<string, object> { { "env", new Dictionary<string, string> {
-            { "ANTHROPIC_BASE_URL", Server + "/app/code" }, { "ANTHROPIC_API_KEY", token } } } }));
+        File.WriteAllText(f, Ser.Serialize(new Dictionary<string, object> { { "apiKeyHelper", "echo " + token },
+            { "env", new Dictionary<string, string> { { "ANTHROPIC_BASE_URL", Server + "/app/code" } } } }));
         var args = "--settings \"" + f + "\"";
         // Windows: a console program gets a console window of its own. Elsewhere an xterm stands for it; xterm
         // itself always exits 0, so a shell around it hands back Claude Code's own exit code (through fd 3).
-        var psi = !Win ? new ProcessStartInfo("sh", "-c 'r=$(xterm -T \"Claude Code\" -e sh -c \"\\\"\\$@\\\" 3>&-; echo \\$? >&3\" sh \"$@\" 3>&1 >/dev/null); exit ${r:-$?}' sh \"" + path + "\" " + args)
+        var psi = !Win ? new ProcessStartInfo("sh", "-c 'r=$(xterm -T \"Claude Code\" -bg black -fg white -e sh -c \"\\\"\\$@\\\" 3>&-; echo \\$? >&3\" sh \"$@\" 3>&1 >/dev/null); exit ${r:-$?}' sh \"" + path + "\" " + args)
                 : Cmd(path) ? new ProcessStartInfo("cmd.exe", "/c \"\"" + path + "\" " + args + "\"")
                 : new ProcessStartInfo(path, args);
         psi.UseShellExecute = false; psi.CreateNoWindow = false; psi.WorkingDirectory = folder;
+        // A key of the user's own would win over apiKeyHelper and be sent to this server.
+        psi.EnvironmentVariables.Remove("ANTHROPIC_API_KEY"); psi.EnvironmentVariables.Remove("ANTHROPIC_AUTH_TOKEN");
         try { return Process.Start(psi); }
         catch { DeleteLaunchFile(f); throw; }
     }
