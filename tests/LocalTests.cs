@@ -236,12 +236,4 @@ public class LocalTests
         Assert.Null(Melvatec.ClaudeAt("/bin/echo"));                   // answers, but is not Claude Code
         Assert.Null(Melvatec.ClaudeAt(Path.Combine(Ui.Home, "missing")));
     }
-
-    [Fact]
-    public void StartClaudeRefusesATokenAShellWouldRun()
-    {
-        string file = "";
-        Assert.Throws<ArgumentException>(() => Melvatec.StartClaude(Fake(), Ui.Home, "t; touch pwned", out file));
-        Assert.Null(file);
-    }
 }

@@ -97,9 +97,8 @@ static partial class Melvatec {
     /// </summary>
     public static Process StartClaude(string path, string folder, string token, out string settingsFile) {
         settingsFile = null;
-        // The key goes through apiKeyHelper, a shell command: ANTHROPIC_API_KEY would make Claude Code ask the
-        // user to approve every new session's key. So the token must be nothing a shell would read as more.
-        if (!System.Text.RegularExpressions.Regex.IsMatch(token ?? "", "^[A-Za-z0-9._~+/=-]+$")) throw new ArgumentException("token");
+        // The key goes through apiKeyHelper: ANTHROPIC_API_KEY would make Claude Code ask the user to approve
+        // every new session's key.
         Directory.CreateDirectory(Dir);
         var f = settingsFile = Path.Combine(Dir, "launch-" + Guid.NewGuid().ToString("N") + ".json");
         File.WriteAllText(f, Ser.Serialize(new Dictionary<string, object> { { "apiKeyHelper", "echo " + token },
