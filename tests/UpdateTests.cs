@@ -81,6 +81,35 @@ public class UpdateTests : IDisposable
         finally { string a; int id = Started(exe, out a); if (id != 0) Process.GetProcessById(id).Kill(); }
     }
 
+    [Fact]
+    public void AnUpdateThatLandsDuringAPurchaseWaitsForItsWindow()
+    {
+        var exe = Updater.ExePath;
+        Publish("1.0.7", New.Value);
+        string waiting = null; byte[] during = null;
+        try
+        {
+            using (var f = Ui.Main())
+            {
+                var bar = Ui.All<UpdateBar>(f).Single();
+                Ui.Until(() => bar.Visible);
+                Ui.OnDialog<BuyForm>(b =>
+                {
+                    Ui.Until(() => bar.AccessibleName.EndsWith("It installs when you close the purchase window."));
+                    waiting = bar.AccessibleName; during = File.ReadAllBytes(exe);
+                    b.Close();
+                });
+                bar.UpdateBtn.PerformClick();                                   // the download runs on while the user buys
+                Ui.All<LoginPage>(f).Single().Buy.PerformClick();
+                Ui.Until(() => f.IsDisposed);                                   // installed once the purchase window closed
+            }
+            Assert.Equal("Melvatec Code 1.0.7 is ready. It installs when you close the purchase window.", waiting);
+            Assert.Equal(File.ReadAllBytes(Old), during);
+            Assert.Equal(new Version(1, 0, 7, 0), AssemblyName.GetAssemblyName(exe).Version);
+        }
+        finally { string a; Ui.Until(() => Started(exe, out a) != 0); Process.GetProcessById(Started(exe, out a)).Kill(); }
+    }
+
     [Theory]
     [InlineData("larger", "The download is larger than announced.")]
     [InlineData("short", "The download is incomplete.")]
