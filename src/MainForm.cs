@@ -979,7 +979,7 @@ class MainForm : Form
         foreach (var k in new[] { "pausedUntil", "windowEndsAt" })
         {
             double t = Melvatec.Num(p, k);
-            if (t <= 0 || t > now - 2000 || t == refreshedFor) continue;   // upcoming, or already handled
+            if (t <= 0 || t > now - 2000 || t <= refreshedFor) continue;   // upcoming, or already handled
             if (edge == 0 || t < edge) edge = t;
         }
         if (edge == 0) return;

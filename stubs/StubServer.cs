@@ -18,8 +18,9 @@ public partial class StubServer
     readonly object gate = new object();
     static readonly JavaScriptSerializer Ser = new JavaScriptSerializer();
 
+    const string Refused = "Passcode not accepted. Check the code; it may have expired or been revoked.";
     int loginStatus = 401;
-    string loginMessage = "Passcode not accepted. Check the code; it may have expired or been revoked.";
+    string loginMessage = Refused;
     readonly Dictionary<string, Dictionary<string, object>> sessions = new Dictionary<string, Dictionary<string, object>>();
     readonly Dictionary<string, Dictionary<string, object>> histories = new Dictionary<string, Dictionary<string, object>>();
     readonly Dictionary<string, List<Stream>> streams = new Dictionary<string, List<Stream>>();
@@ -29,6 +30,10 @@ public partial class StubServer
 
     public void Start()
     {
+        // Mono's listener and HTTP client both finish their work on the thread pool, which it grows
+        // only slowly; in the tests' process a few blocked calls would stall every request for seconds.
+        int w, io; ThreadPool.GetMinThreads(out w, out io);
+        ThreadPool.SetMinThreads(Math.Max(w, 32), Math.Max(io, 32));
         http.Start();
         new Thread(() =>
         {
@@ -82,7 +87,7 @@ public partial class StubServer
             lock (gate)
             {
                 loginStatus = b.ContainsKey("status") ? Convert.ToInt32(b["status"]) : 401;
-                loginMessage = b.ContainsKey("message") ? (string)b["message"] : null;
+                loginMessage = b.ContainsKey("message") ? (string)b["message"] : loginStatus == 401 ? Refused : null;
             }
             Json(c, 200, new Dictionary<string, object>());
         }
@@ -92,7 +97,9 @@ public partial class StubServer
             var tok = (string)b["token"];
             b.Remove("token");
             lock (gate) sessions[tok] = b;
-            Send(tok, "data: " + Ser.Serialize(b) + "\n\n", false);
+            // A refused session drops its streams: they come back to the 403 below.
+            if (b.ContainsKey("refused")) Send(tok, "", true);
+            else Send(tok, "data: " + Ser.Serialize(b) + "\n\n", false);
             Json(c, 200, b);
         }
         else if (m == "POST" && parts.Length == 5 && parts[1] == "stub" && parts[2] == "sessions" && parts[4] == "end")
@@ -165,9 +172,17 @@ public partial class StubServer
         var b = Encoding.UTF8.GetBytes(text);
         foreach (var o in l)
         {
-            try { o.Write(b, 0, b.Length); o.Flush(); if (last) o.Close(); }
+            try { lock (o) { if (b.Length > 0) { o.Write(b, 0, b.Length); o.Flush(); } if (last) o.Close(); } }
             catch { lock (gate) { List<Stream> x; if (streams.TryGetValue(token, out x)) x.Remove(o); } }
         }
+    }
+
+    /// <summary>Closes every open usage stream, as a dropped connection would (tests: the app reconnects).</summary>
+    public void Drop()
+    {
+        List<string> tokens;
+        lock (gate) tokens = streams.Keys.ToList();
+        foreach (var t in tokens) Send(t, "", true);
     }
 
     // A comment line keeps idle streams inside the app's read timeout.

@@ -81,11 +81,27 @@ static partial class Melvatec {
     /// <summary>Fire and forget: nothing waits for it, and its failure is nobody's business.</summary>
     public static void Background(Action a) { Task.Run(() => { try { a(); } catch { } }); }
 
-    // ---- formatting (SKELETON) ----
+    // ---- formatting ----
     public static long NowMs() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
     public static DateTime When(double ms) { return DateTimeOffset.FromUnixTimeMilliseconds((long)ms).LocalDateTime; }
-    public static string Usd(double v) { return "$" + v.ToString("0.00", Inv); }
-    public static string Tok(double v) { return v.ToString("0", Inv); }
-    public static string Pct(double v) { return v.ToString("0", Inv) + "%"; }
-    public static string Rel(long ms) { return When(ms).ToString("d MMM HH:mm", Inv); }
+    /// <summary>Dollars in cents, grouped ("$1,234.50"); a spend too small for a cent still shows it is not nothing.</summary>
+    public static string Usd(double v) { return v > 0 && v < 0.005 ? "<$0.01" : "$" + v.ToString("#,0.00", Inv); }
+    /// <summary>A short token count: "950", "12.3K", "4.5M", "1.2B"; a figure that rounds up to the next unit takes it.</summary>
+    public static string Tok(double v) {
+        v = Math.Round(v);
+        if (v < 1000) return v.ToString("0", Inv);
+        var units = new[] { "K", "M", "B" };
+        for (int i = 0; ; i++) {
+            var x = Math.Round(v / Math.Pow(1000, i + 1), 1, MidpointRounding.AwayFromZero);
+            if (x < 1000 || i == units.Length - 1) return x.ToString("#,0.#", Inv) + units[i];
+        }
+    }
+    /// <summary>Rounded down: 100% only once it is all used.</summary>
+    public static string Pct(double v) { return Math.Floor(v).ToString("0", Inv) + "%"; }
+    /// <summary>"today 14:05", "yesterday 09:30", else the date.</summary>
+    public static string Rel(long ms) {
+        var t = When(ms); var days = (DateTime.Today - t.Date).Days;
+        return days == 0 ? L.F("today {0}", t.ToString("HH:mm", Inv))
+            : days == 1 ? L.F("yesterday {0}", t.ToString("HH:mm", Inv)) : L.Date(t, false);
+    }
 }
