@@ -29,6 +29,7 @@ public class ThemeTests
     [Fact]
     public void PasscodeAndHomePagesWork()
     {
+        Melvatec.EditSaved(l => { l.Clear(); return true; });                // no saved row to connect with instead
         using (var f = Ui.Main())
         {
             var login = Ui.All<LoginPage>(f).Single();
