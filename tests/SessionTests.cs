@@ -50,6 +50,7 @@ public class SessionTests
     [Fact]
     public void SignInShowsEachRefusal()
     {
+        Melvatec.EditSaved(s => { s.Clear(); return true; });   // an empty passcode falls back to a saved one
         var f = Ui.Main();
         var login = Login(f);
         bool stopped = false;
