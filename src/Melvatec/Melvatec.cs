@@ -90,18 +90,18 @@ static partial class Melvatec {
     public static string Tok(double v) {
         v = Math.Round(v);
         if (v < 1000) return v.ToString("0", Inv);
-        var units = new[] { "K", "M", "B" };
+        var u = new[] { "K", "M", "B" };
         for (int i = 0; ; i++) {
             var x = Math.Round(v / Math.Pow(1000, i + 1), 1, MidpointRounding.AwayFromZero);
-            if (x < 1000 || i == units.Length - 1) return x.ToString("#,0.#", Inv) + units[i];
+            if (x < 1000 || i == u.Length - 1) return x.ToString("#,0.#", Inv) + u[i];
         }
     }
     /// <summary>Rounded down: 100% only once it is all used.</summary>
     public static string Pct(double v) { return Math.Floor(v).ToString("0", Inv) + "%"; }
     /// <summary>"today 14:05", "yesterday 09:30", else the date.</summary>
     public static string Rel(long ms) {
-        var t = When(ms); var days = (DateTime.Today - t.Date).Days;
-        return days == 0 ? L.F("today {0}", t.ToString("HH:mm", Inv))
-            : days == 1 ? L.F("yesterday {0}", t.ToString("HH:mm", Inv)) : L.Date(t, false);
+        var t = When(ms); var n = (DateTime.Today - t.Date).Days;
+        return n == 0 ? L.F("today {0}", t.ToString("HH:mm", Inv))
+            : n == 1 ? L.F("yesterday {0}", t.ToString("HH:mm", Inv)) : L.Date(t, false);
     }
 }
