@@ -107,6 +107,8 @@ static class Ui
     public static MainForm Main()
     {
         var f = new MainForm();
+        // A test that disposes the window without closing it must still stop its stream, as closing does.
+        f.Disposed += (s, e) => typeof(MainForm).GetMethod("StopStream", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(f, null);
         f.Show();
         Application.DoEvents();
         return f;
