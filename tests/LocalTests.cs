@@ -155,6 +155,28 @@ public class LocalTests
     }
 
     [Fact]
+    public void APausedOrRevokedPasscodeStopsBeforeAnyFolder()
+    {
+        Melvatec.RememberClaude(Fake());
+        foreach (var revoked in new[] { true, false })
+            using (var f = Ui.Main())
+            {
+                Ui.Until(() => Ui.Get<bool>(f, "claudeSearched"));
+                var policy = new Dictionary<string, object> { ["revoked"] = revoked, ["pausedUntil"] = Melvatec.NowMs() + 600000 };
+                bool told = false;
+                Ui.OnDialog<Dlg>(d => { told = true; d.Close(); });              // the policy's own announcement
+                Ui.Enter(f, Ui.Session("tok-policy", new Dictionary<string, object> { ["policy"] = policy }));
+                Ui.Until(() => told);
+                var home = Ui.All<HomePage>(f).Single();
+                home.Folder.Text = Path.Combine(Ui.Home, "missing");            // were it let through: "does not exist"
+                home.Open.PerformClick();
+                Ui.Until(() => !home.Busy && Status(home) != "");
+                Assert.StartsWith(revoked ? "This passcode was revoked for usage-policy violations." : "Paused until ", Status(home));
+                home.SignOut.PerformClick();
+            }
+    }
+
+    [Fact]
     public void RecentFoldersFillTheBoxDropGoneOnesAndRemove()
     {
         string a = NewDir(), b = NewDir(), gone = Path.Combine(Ui.Home, "gone");
