@@ -28,17 +28,15 @@ static class Updater {
     /// <summary>The update on offer, or null when there is none newer or the server can't say.</summary>
     public static Info Check() {
         try {
-            var q = (HttpWebRequest)WebRequest.Create(Melvatec.Server + "/app/code/update");
-            q.Timeout = 20000; q.ReadWriteTimeout = 20000; q.Accept = "application/json";
-            using (var r = (HttpWebResponse)q.GetResponse()) {
-                var d = Melvatec.ReadJson(r);
-                var i = new Info {
-                    Version = Norm(new Version(Melvatec.Str(d, "version"))),
-                    Url = Melvatec.Str(d, "url"), Sha256 = Melvatec.Str(d, "sha256"), Size = (long)Melvatec.Num(d, "size"),
-                    Notes = (Melvatec.Get(d, "notes") as object[] ?? new object[0]).OfType<string>().Where(n => n.Trim() != "").ToList(),
-                };
-                return i.Url != null && i.Sha256 != null && i.Version > Current ? i : null;
-            }
+            var r = Melvatec.Call("GET", Melvatec.Server + "/app/code/update", null, null);
+            if (r.Status != 200) return null;
+            var d = r.Body;
+            var i = new Info {
+                Version = Norm(new Version(Melvatec.Str(d, "version"))),
+                Url = Melvatec.Str(d, "url"), Sha256 = Melvatec.Str(d, "sha256"), Size = (long)Melvatec.Num(d, "size"),
+                Notes = (Melvatec.Get(d, "notes") as object[] ?? new object[0]).OfType<string>().Where(n => n.Trim() != "").ToList(),
+            };
+            return i.Url != null && i.Sha256 != null && i.Version > Current ? i : null;
         }
         catch { return null; }
     }

@@ -38,7 +38,7 @@ static partial class Melvatec {
     // ---- the server ----
 
     /// <summary>One call: the status (0 when the server can't be reached), the JSON body, and its error message.</summary>
-    static ApiResult Call(string method, string url, string token, Dictionary<string, object> body) {
+    internal static ApiResult Call(string method, string url, string token, Dictionary<string, object> body) {
         var r = new ApiResult();
         HttpWebResponse resp = null;
         try {

@@ -99,10 +99,10 @@ static partial class Melvatec {
         settingsFile = null;
         // The key goes through apiKeyHelper: ANTHROPIC_API_KEY would make Claude Code ask the user to approve
         // every new session's key.
-        Directory.CreateDirectory(Dir);
-        var f = settingsFile = Path.Combine(Dir, "launch-" + Guid.NewGuid().ToString("N") + ".json");
-        File.WriteAllText(f, Ser.Serialize(new Dictionary<string, object> { { "apiKeyHelper", "echo " + token },
-            { "env", new Dictionary<string, string> { { "ANTHROPIC_BASE_URL", Server + "/app/code" } } } }));
+        var n = "launch-" + Guid.NewGuid().ToString("N") + ".json";
+        WriteFile(n, new Dictionary<string, object> { { "apiKeyHelper", "echo " + token },
+            { "env", new Dictionary<string, string> { { "ANTHROPIC_BASE_URL", Server + "/app/code" } } } });
+        var f = settingsFile = Path.Combine(Dir, n);
         var args = "--settings \"" + f + "\"";
         // Windows: a console program gets a console window of its own. Elsewhere an xterm stands for it; xterm
         // itself always exits 0, so a shell around it hands back Claude Code's own exit code (through fd 3).
