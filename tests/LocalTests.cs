@@ -29,17 +29,6 @@ public class LocalTests
         t.Start();
     }
 
-    /// <summary>A program in place of Claude Code: answers --version like it; else copies where it runs and its
-    /// settings file, waits for the test's "go" file and exits with the code in it.</summary>
-    static string Fake()
-    {
-        var f = Path.Combine(NewDir(), "claude");
-        File.WriteAllText(f, "#!/bin/sh\n[ \"$1\" = --version ] && { echo '9.9.9 (Claude Code)'; exit 0; }\n" +
-            "pwd > \"$0.cwd\"; cat \"$2\" > \"$0.set\"\nwhile [ ! -e \"$0.go\" ]; do sleep 0.1; done; exit $(cat \"$0.go\")\n");
-        System.Diagnostics.Process.Start("chmod", "+x " + f).WaitForExit();
-        return f;
-    }
-
     /// <summary>The window behind sign-in; disposing signs out first, so its usage stream lets its connection go.</summary>
     sealed class Signed : IDisposable
     {
@@ -104,7 +93,7 @@ public class LocalTests
     public void OpenClaudeLocatesItThenStartsItInTheFolderOnTheSessionKey()
     {
         File.Delete(Path.Combine(Melvatec.Dir, "claude.json"));
-        string fake = Fake(), dir = NewDir(), path = Environment.GetEnvironmentVariable("PATH");
+        string fake = Ui.FakeClaude(), dir = NewDir(), path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", NewDir());              // no Claude Code anywhere
         using (var w = new Signed("tok-open"))
         try
@@ -157,7 +146,7 @@ public class LocalTests
     [Fact]
     public void APausedOrRevokedPasscodeStopsBeforeAnyFolder()
     {
-        Melvatec.RememberClaude(Fake());
+        Melvatec.RememberClaude(Ui.FakeClaude());
         foreach (var revoked in new[] { true, false })
             using (var f = Ui.Main())
             {
@@ -253,7 +242,7 @@ public class LocalTests
     [Fact]
     public void ClaudeAtTakesOnlyClaudeCode()
     {
-        var fake = Fake();
+        var fake = Ui.FakeClaude();
         Assert.Equal(fake, Melvatec.ClaudeAt(fake));
         Assert.Null(Melvatec.ClaudeAt("/bin/echo"));                   // answers, but is not Claude Code
         Assert.Null(Melvatec.ClaudeAt(Path.Combine(Ui.Home, "missing")));

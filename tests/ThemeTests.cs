@@ -99,6 +99,7 @@ public class ThemeTests
     [Fact]
     public void LanguageSwitchRelabelsMirrorsAndIsKept()
     {
+        Melvatec.RememberClaude(Ui.FakeClaude());                     // found: the home page has room for two recent rows
         try
         {
             using (var f = Ui.Main())
@@ -116,6 +117,7 @@ public class ThemeTests
                 Assert.Equal(w - T.P(14), login.Buy.Right);
 
                 // In RTL a pointer on a row still picks that row.
+                Ui.Until(() => Ui.Get<bool>(f, "claudeSearched"));
                 Ui.Enter(f, Ui.Session("theme-rtl"));
                 var home = Ui.All<HomePage>(f).Single();
                 home.Recent.Set(new List<RowList.Item> { new RowList.Item { Title = "a", Tag = "/tmp/a" }, new RowList.Item { Title = "b", Tag = "/tmp/b" } });
@@ -135,8 +137,10 @@ public class ThemeTests
     [Fact]
     public void UiaProvidersAnswerAndGoStale()
     {
+        Melvatec.RememberClaude(Ui.FakeClaude());                     // found: the home page has room for two recent rows
         using (var f = Ui.Main())
         {
+            Ui.Until(() => Ui.Get<bool>(f, "claudeSearched"));
             Ui.Enter(f, Ui.Session("theme-uia"));
             var home = Ui.All<HomePage>(f).Single();
             var list = home.Recent;

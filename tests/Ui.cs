@@ -103,6 +103,18 @@ static class Ui
         return (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(new JavaScriptSerializer().Serialize(d));
     }
 
+    /// <summary>A program in place of Claude Code: answers --version like it; else copies where it runs and its
+    /// settings file, waits for the test's "go" file and exits with the code in it.</summary>
+    public static string FakeClaude()
+    {
+        var f = Path.Combine(Home, Guid.NewGuid().ToString("N"), "claude");
+        Directory.CreateDirectory(Path.GetDirectoryName(f));
+        File.WriteAllText(f, "#!/bin/sh\n[ \"$1\" = --version ] && { echo '9.9.9 (Claude Code)'; exit 0; }\n" +
+            "pwd > \"$0.cwd\"; cat \"$2\" > \"$0.set\"\nwhile [ ! -e \"$0.go\" ]; do sleep 0.1; done; exit $(cat \"$0.go\")\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + f).WaitForExit();
+        return f;
+    }
+
     /// <summary>MainForm as Program builds it, shown.</summary>
     public static MainForm Main()
     {
