@@ -903,10 +903,10 @@ class MainForm : Form
         home.Usage.Show(d);
         home.SetPolicy(d);
         if (history != null && Melvatec.Get(d, "usedTodayUsd") != null)   // keep today's figure current in an open history
-            history.SetToday(Melvatec.Num(d, "usedTodayUsd"));
+            history.SetToday(UsageView.TodayUsed(d));
         Alert(ref alertIn, Pct(d, "usedInUsd", "budgetInUsd"));
         Alert(ref alertOut, Pct(d, "usedOutUsd", "budgetOutUsd"));
-        Alert(ref alertDay, Pct(d, "usedTodayUsd", "dailyUsd"));
+        Alert(ref alertDay, UsageView.NewDay(d) ? 0 : Pct(d, "usedTodayUsd", "dailyUsd"));
         Alert(ref alertTotal, Pct(d, "usedUsd", "totalUsd"));
 
         CheckPolicy(d);

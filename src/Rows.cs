@@ -85,6 +85,8 @@ class RowList : Painted {
     protected override void OnKeyDown(KeyEventArgs e) {
         if (!Enabled || Items.Count == 0) { base.OnKeyDown(e); return; }
         int s = Selected < 0 || Selected >= Items.Count ? 0 : Selected;
+        // Nothing highlighted (a Set while focused): the first arrow or Delete only highlights the top row.
+        if (s != Selected && (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Delete)) { SelectItem(0); e.Handled = e.SuppressKeyPress = true; return; }
         if (e.KeyCode == Keys.Up) SelectItem(s - 1);
         else if (e.KeyCode == Keys.Down) SelectItem(s + 1);
         else if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Space) { SelectItem(s); ActivateSelected(); }

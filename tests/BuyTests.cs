@@ -281,4 +281,29 @@ public class BuyTests
             Assert.Equal(Melvatec.Str(o, "id"), Melvatec.Str(Melvatec.LoadOrder(), "id"));
         }
     }
+
+    [Fact]
+    public void ACancelWaitingOnThePollOfAGoneOrderLeavesCloseWorking()
+    {
+        Melvatec.SaveOrder(new Dictionary<string, object> { ["id"] = "gone", ["name"] = "Kept" });
+        var gate = Ui.Get<object>(Ui.Stub, "gate");
+        System.Threading.Monitor.Enter(gate);                          // the window's first poll waits on the stand-in
+        var held = true;
+        try
+        {
+            using (var f = new BuyForm(null, null, null))
+            {
+                f.Show();
+                Ui.OnDialog<Dlg>(d => Ui.All<Btn>(d).Single(b => b.Text == L.T("Cancel order")).PerformClick());
+                Ui.Get<Btn>(f, "cancel").PerformClick();
+                Assert.True(Ui.Get<bool>(f, "cancelPending"));
+                System.Threading.Monitor.Exit(gate); held = false;
+                Ui.Until(() => Step(f) == "Plans");
+                Loaded(f);
+                Assert.Equal(L.T("Your last order is no longer available."), Note(f));
+                Assert.True(Ui.Get<Btn>(f, "cancel").Enabled);
+            }
+        }
+        finally { if (held) System.Threading.Monitor.Exit(gate); }
+    }
 }

@@ -179,6 +179,10 @@ public class LocalTests
             home.Recent.SelectItem(1); home.Recent.ActivateSelected();
             Ui.Until(() => Status(home) == "That folder no longer exists. Removed it from Recent.");
             Assert.Equal(new[] { b, a }, Melvatec.LoadRecent());
+            Assert.Equal(-1, home.Recent.Selected);
+            Key(home.Recent, Keys.Delete);                                // nothing highlighted: Delete only highlights the top row
+            Assert.Equal(new[] { b, a }, Melvatec.LoadRecent());
+            Assert.Equal(0, home.Recent.Selected);
             home.Recent.SelectItem(0); Key(home.Recent, Keys.Delete);    // as the row's X
             Assert.Equal(new[] { a }, home.Recent.Items.Select(i => (string)i.Tag));
         }

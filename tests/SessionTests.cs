@@ -118,6 +118,10 @@ public class SessionTests
             Ui.Until(says("At least 80 percent of today's allowance used."));
             Push(tok, "{'dailyUsd':10,'usedTodayUsd':10}");
             Ui.Until(says("Today's allowance is used up."));
+            var tz = Environment.GetEnvironmentVariable("TZ");            // west of UTC, the drop keeps its UTC date
+            Environment.SetEnvironmentVariable("TZ", "America/New_York"); TimeZoneInfo.ClearCachedData();
+            try { Push(tok, "{'dailyUsd':10,'dailyDropsAt':1899763200000,'dailyNextUsd':5}"); Ui.Until(says("Drops to $5.00 a day on 15 Mar 2030 (UTC).")); }
+            finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
             Push(tok, "{'totalUsd':20,'usedUsd':16.5,'leftTotalUsd':3.5}");
             Ui.Until(says("Balance: $16.50 of $20.00 used. $3.50 left. At least 80 percent of the balance used."));
             Push(tok, "{'budgetInUsd':10,'usedInUsd':10,'leftInUsd':0,'usedOutUsd':2}");
@@ -236,7 +240,7 @@ public class SessionTests
         var f = Ui.Main();
         Exception err = null;
         var counts = new List<int>();
-        string spoken = null, failed = null; int hover = -2; double last = 0;
+        string spoken = null, failed = null; int hover = -2, stale = -1; double last = 0;
         try
         {
             Ui.Enter(f, Ui.Session(tok, J("{'dailyUsd':10,'usedTodayUsd':8.9}")));
@@ -266,6 +270,9 @@ public class SessionTests
                     Push(tok, "{'dailyUsd':10,'usedTodayUsd':9.5}");      // today's bar follows the live figure
                     Ui.Until(() => chart.Days.Last().Usd == 9.5);
                     last = chart.Days.Last().Usd;
+                    Push(tok, "{'dailyUsd':10,'usedTodayUsd':9.9,'dayResetsAt':1}");   // past its reset: yesterday's figure
+                    Ui.Until(() => chart.Days.Last().Usd == 0);
+                    stale = Ui.Get<int>(f, "alertDay");
 
                     Quietly(s => s.Remove(tok));                        // the next load fails
                     range[0].PerformClick();
@@ -282,6 +289,7 @@ public class SessionTests
             var day = today.AddDays(-1);
             Assert.StartsWith("Spend per day. " + day.ToString("dddd", CultureInfo.InvariantCulture) + " " + L.Date(day, false) + ": $8.80. 88 requests. Tokens: 88K in, 300 out.", spoken);
             Assert.Equal(9.5, last);
+            Assert.Equal(0, stale);
             Assert.Equal("Couldn't load the history. Check your connection and try again.", failed);
         }
         finally { Done(f); }

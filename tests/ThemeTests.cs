@@ -40,6 +40,8 @@ public class ThemeTests
             Assert.False(rem.Checked);
             Click(rem, 5, rem.Height / 2);
             Assert.True(rem.Checked);
+            Mouse(rem, 0x204, 5, rem.Height / 2); Mouse(rem, 0x205, 5, rem.Height / 2);   // a right click leaves it
+            Assert.True(rem.Checked);
             rem.AccessibilityObject.DoDefaultAction();
             Assert.False(rem.Checked);
             Assert.Equal(3, changed);

@@ -22,7 +22,7 @@ class Check : Painted {
         AccessibilityNotifyClients(AccessibleEvents.StateChange, -1);
         if (Changed != null) Changed(this, EventArgs.Empty);
     }
-    protected override void OnClick(EventArgs e) { Focus(); Toggle(); base.OnClick(e); }
+    protected override void OnClick(EventArgs e) { if (!(e is MouseEventArgs m) || m.Button == MouseButtons.Left) { Focus(); Toggle(); } base.OnClick(e); }
     protected override void OnKeyUp(KeyEventArgs e) { if (e.KeyCode == Keys.Space) { e.Handled = true; Toggle(); } base.OnKeyUp(e); }
     protected override void OnTextChanged(EventArgs e) { Invalidate(); base.OnTextChanged(e); }
     protected override void OnEnabledChanged(EventArgs e) { Invalidate(); base.OnEnabledChanged(e); }

@@ -612,7 +612,7 @@ internal class BuyForm : Form {
         if (r.Status == 404 && r.Error != null)
         {
             // The server dropped it (deleted, or past its retention).
-            cancelPending = false;
+            cancelPending = false; cancel.Enabled = true;
             Melvatec.ClearOrder();
             LoadPlans(L.T("Your last order is no longer available."), T.Warn);
             return;
@@ -669,11 +669,11 @@ internal class BuyForm : Form {
         var st = Melvatec.Str(o, "status");
         if (st == "ready")
         {
-            var wasRenew = orderRenew || Melvatec.Get(o, "renew") is bool;
+            var wasRenew = orderRenew || Melvatec.Get(o, "renew") is true;
             refused = wasRenew && Melvatec.Str(o, "refused") == "revoked";
             keptOrder = false;
             savedName = null;
-            if (wasRenew && (Melvatec.Get(o, "renewed") is bool || refused))
+            if (wasRenew && (Melvatec.Get(o, "renewed") is true || refused))
             {
                 // A renewal changes a passcode the user already has: it is
                 // told that, not handed a new passcode to save.
@@ -707,7 +707,7 @@ internal class BuyForm : Form {
             var recv = Melvatec.Str(o, "received") ?? "0";
             double got;
             double.TryParse(recv, System.Globalization.NumberStyles.Float, Melvatec.Inv, out got);
-            if (Melvatec.Get(o, "cancelled") is bool) LoadPlans(L.T("Order cancelled."), T.Dim);
+            if (Melvatec.Get(o, "cancelled") is true) LoadPlans(L.T("Order cancelled."), T.Dim);
             else if (got > 0) LoadPlans(L.F("The order closed with {0} USDT received, short of the full amount. Contact support at melvatec.space with the order address: {1}", recv, Melvatec.Str(o, "address")), T.Warn);
             else LoadPlans(L.T("The order expired before a payment arrived."), T.Dim);
             return;
@@ -887,7 +887,7 @@ internal class BuyForm : Form {
         }
         else if (failedPoll) { words = L.T("Reconnecting..."); c = T.Warn; }
         else if (st == "confirming") { words = L.T("Payment received. Confirming on the network..."); c = T.Ok; }
-        else if (Melvatec.Get(order, "closing") is bool) { words = L.T("Time is up. Checking for a last payment..."); c = T.Dim; }
+        else if (Melvatec.Get(order, "closing") is true) { words = L.T("Time is up. Checking for a last payment..."); c = T.Dim; }
         else if (got > 0) { words = L.F("Received {0} of {1} USDT. Send the remaining {2} USDT to the same address.", Fmt(got), amount, Fmt(Math.Max(0, want - got))); c = T.Warn; }
         else { words = L.T("Waiting for your payment..."); c = T.Accent; }
         T.Txt(g, words, T.Bold, new Rectangle(p, T.P(368f), w, T.P(42f)), c, Wrap);

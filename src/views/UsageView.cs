@@ -59,7 +59,7 @@ internal class UsageView : Painted
     return s;
   }
 
-  static bool NewDay(Dictionary<string, object> d)
+  internal static bool NewDay(Dictionary<string, object> d)
   {
     return Melvatec.Has(d, "dayResetsAt") && Melvatec.NowMs() >= Melvatec.Num(d, "dayResetsAt");
   }
@@ -70,7 +70,7 @@ internal class UsageView : Painted
   /// usedTodayUsd as of the last chargeable request. Once the reported reset moment passes,
   /// nothing of today has been used.
   /// </summary>
-  static double TodayUsed(Dictionary<string, object> d)
+  internal static double TodayUsed(Dictionary<string, object> d)
   {
     return NewDay(d) ? 0 : Melvatec.Num(d, "usedTodayUsd");
   }
@@ -96,7 +96,7 @@ internal class UsageView : Painted
   static string Drop(Dictionary<string, object> d)
   {
     if (!Melvatec.Has(d, "dailyDropsAt") || Melvatec.Num(d, "dailyNextUsd") <= 0) return null;
-    DateTime when = Melvatec.When(Melvatec.Num(d, "dailyDropsAt"));
+    DateTime when = DateTimeOffset.FromUnixTimeMilliseconds((long)Melvatec.Num(d, "dailyDropsAt")).UtcDateTime;
     return L.F("Drops to {0} a day on {1} (UTC).",
       Melvatec.Usd(Melvatec.Num(d, "dailyNextUsd")), L.Date(when, false));
   }
