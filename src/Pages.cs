@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Web.Script.Serialization;
-using System.Security.Cryptography;
-using System.Security.Policy;
-using Microsoft.Win32;
 
 // ───────────────────────── pages ─────────────────────────
 
@@ -139,7 +134,6 @@ class HomePage : Panel {
       Launcher.Invalidate(policyR);
   }
 
-  const TextFormatFlags Wrap = TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding;
   public readonly Btn SignOut = new Btn("", Btn.Kind.Secondary);
   public readonly Check OnTop = new Check("", false);
   public readonly Btn Lang = L.Button();
@@ -281,7 +275,7 @@ class HomePage : Panel {
       new Rectangle(verX, T.P(16), T.P(120), T.P(26)), T.Faint,
       TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
     var d = T.P(7);
-    using (var b = new SolidBrush(T.Ok)) g.FillEllipse(b, (float)T.P(75), T.P(46) + (T.P(18) - d) / 2f, (float)d, (float)d);
+    using (var b = new SolidBrush(T.Ok)) g.FillEllipse(b, T.P(75), T.P(46) + (T.P(18) - d) / 2f, d, d);
     int left = T.Rtl ? Width - Renew.Right : Renew.Left;
     T.Txt(g, user != "" ? L.F("Connected as \"{0}\"", user) : L.T("Connected"), T.Small,
       new Rectangle(T.P(88), T.P(46), Math.Min(T.P(320), left - T.P(12) - T.P(88)), T.P(18)),
