@@ -103,7 +103,7 @@ internal class BuyForm : Form {
             plans.Selected = plans.Items.IndexOf(it);
             plans.Invalidate();
             slider.Active = it == payg;
-            if (Plan(it) != null && Melvatec.Get(Plan(it), "soldOut") is bool && (bool)Melvatec.Get(Plan(it), "soldOut"))
+            if (SoldOut(Plan(it)))
             {
                 Note(L.T("This plan is sold out."), T.Warn);
                 return;
@@ -127,7 +127,7 @@ internal class BuyForm : Form {
             orderId = Melvatec.Str(had, "id");
             orderName = Melvatec.Str(had, "name");
             orderLabel = Melvatec.Str(had, "label");
-            orderRenew = Melvatec.Get(had, "renew") is bool && (bool)Melvatec.Get(had, "renew");
+            orderRenew = Melvatec.Get(had, "renew") is true;
             Go(Step.Pay);
             Note(L.T("Loading your order..."), T.Dim);
             Fetch();
@@ -419,7 +419,7 @@ internal class BuyForm : Form {
         plans.Invalidate();
         slider.Active = first >= 0 && items[first] == payg;
         Go(Step.Plans);
-        var checkout = !(Melvatec.Get(r.Body, "checkout") is bool) || (bool)Melvatec.Get(r.Body, "checkout");
+        var checkout = Melvatec.Get(r.Body, "checkout") is not false;
         if (!checkout)
         {
             ok.Enabled = false;
@@ -442,13 +442,13 @@ internal class BuyForm : Form {
 
     private static bool SoldOut(Dictionary<string, object> p)
     {
-        return Melvatec.Get(p, "soldOut") is bool && (bool)Melvatec.Get(p, "soldOut");
+        return Melvatec.Get(p, "soldOut") is true;
     }
 
     private string PlanTitle(Dictionary<string, object> p)
     {
         var t = (IsBalance(p) ? L.T("Pay as you go") : Melvatec.Str(p, "name")) + "  -  " + Melvatec.Str(p, "price") + " USDT";
-        if (Melvatec.Get(p, "best") is bool && (bool)Melvatec.Get(p, "best")) t += "  -  " + L.T("Best value");
+        if (Melvatec.Get(p, "best") is true) t += "  -  " + L.T("Best value");
         return t;
     }
 

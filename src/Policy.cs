@@ -13,7 +13,7 @@ static class Policy {
     static int Left(double ms) { return (int)Math.Ceiling((ms - Melvatec.NowMs()) / 60000); }
 
     public static bool Known(Dictionary<string, object> d) { return P(d) != null; }
-    public static bool Revoked(Dictionary<string, object> d) { return Melvatec.Get(P(d), "revoked") is bool r && r; }
+    public static bool Revoked(Dictionary<string, object> d) { return Melvatec.Get(P(d), "revoked") is true; }
     /// <summary>The pause's end, or 0 when there is none or it has passed.</summary>
     public static double PausedUntil(Dictionary<string, object> d) {
         double t = Melvatec.Num(P(d), "pausedUntil");

@@ -163,9 +163,9 @@ internal class UsageView : Painted
       s += Daily(d) ? SpokenDaily(d)
         : Balance(d) ? SpokenBalance(d)
         : SpokenBudget(d, "In") + SpokenBudget(d, "Out");
-      if (Melvatec.Get(d, "paused") is bool && (bool)Melvatec.Get(d, "paused"))
+      if (Melvatec.Get(d, "paused") is true)
         s += L.T("Paused by the admin.") + " ";
-      Color cc; if (Policy.Known(d)) s += Policy.Status(d, out cc) + ". ";
+      if (Policy.Known(d)) s += Policy.Status(d, out _) + ". ";
       if (Melvatec.Num(d, "replying") > 0) s += L.T("Claude is replying.") + " ";
       Dictionary<string, object> session = Melvatec.Obj(Melvatec.Get(d, "session"));
       s += L.T("This session.") + " " + SpokenStats(session);
@@ -345,7 +345,7 @@ internal class UsageView : Painted
     { note = L.T("Passcode revoked for repeated usage-policy violations. No refund is issued."); nc = T.Danger; }
     else if (wait > 0)
     { note = Policy.PausedText(wait) + ". " + Policy.Next(d); nc = T.Danger; }
-    else if (Melvatec.Get(d, "paused") is bool && (bool)Melvatec.Get(d, "paused"))
+    else if (Melvatec.Get(d, "paused") is true)
       note = L.T("Paused by the admin. Requests wait until it is resumed.");
     else if (ptoday >= 100)
     { note = L.F("Today's allowance is used up. It renews at {0} (00:00 UTC).",
