@@ -724,10 +724,10 @@ internal class BuyForm : Form {
                 // sharp at any DPI).
                 var comma = src.IndexOf(',');
                 var bytes = Convert.FromBase64String(src.Substring(comma + 1));
-                using (var src2 = new MemoryStream(bytes))
-                using (var img = Image.FromStream(src2))
+                using (var stream = new MemoryStream(bytes))
+                using (var img = Image.FromStream(stream))
                 {
-                    var w = T.P(184f);
+                    var w = QrSize;
                     qr = new Bitmap(w, w);
                     using (var g = Graphics.FromImage(qr))
                     {
@@ -764,15 +764,15 @@ internal class BuyForm : Form {
 
     // ----- Layout -----
 
-    private int pad { get { return T.P(24f); } }
-    private int Qs { get { return T.P(184f); } }
+    private int Pad { get { return T.P(24f); } }
+    private int QrSize { get { return T.P(184f); } }
 
     protected override void OnLayout(LayoutEventArgs e)
     {
         base.OnLayout(e);
         if (ok == null || other == null) return;   // partial course-layout pass before the controls exist
         var w = ClientSize.Width; var h = ClientSize.Height;
-        var p = pad;
+        var p = Pad;
         var bh = T.P(38f);
         var by = h - p - bh;
         var bw = Math.Max(T.P(96f), T.W(ok.Text, T.Bold) + T.P(36f));
@@ -785,7 +785,7 @@ internal class BuyForm : Form {
         slider.SetBounds(p, plans.Top + plans.Wanted + T.P(14f), w - 2 * p, T.P(72f));
         name.SetBounds(p, NameTop + T.P(22f), w - 2 * p, T.P(42f));
 
-        int qz = Qs, leftOf = p + qz + T.P(22f);
+        int leftOf = p + QrSize + T.P(22f);
         var right = w - p;
         var amtw = T.W((Melvatec.Str(order, "amount") ?? "") + " USDT", T.Big);
         copyAmount.SetBounds(Math.Min(right - T.P(36f), leftOf + amtw + T.P(10f)), T.P(110f), T.P(36f), T.P(32f));
@@ -807,7 +807,7 @@ internal class BuyForm : Form {
         T.Smooth(g);
         T.Begin(g, ClientSize.Width);
         var w = ClientSize.Width;
-        var p = pad;
+        var p = Pad;
         var cw = w - 2 * p;
         if (step == Step.Plans) PaintPlans(g, p, cw);
         else if (step == Step.Pay) PaintPay(g, p, cw);
@@ -852,17 +852,17 @@ internal class BuyForm : Form {
             T.Txt(g, what, T.Small, new Rectangle(p, T.P(56f), w, T.P(20f)), T.Dim);
         }
 
-        int q = Qs;
+        int q = QrSize;
         var qrRect = new Rectangle(p, T.P(92f), q, q);
         T.Fill(g, qrRect, T.P(10f), Color.White);
         if (qr != null) T.Img(g, qr, qrRect.Location);
         else T.Txt(g, order == null ? L.T("Loading...") : "", T.Small, qrRect, T.Faint, LineC);
 
-        int right = W0 - p;
+        int right = ClientSize.Width - p;
         int leftOf = qrRect.Right + T.P(22f);
         int lw = right - leftOf;
         T.Txt(g, L.T("AMOUNT"), T.Tiny, new Rectangle(leftOf, T.P(92f), lw, T.P(16f)), T.Faint);
-        T.Txt(g, amount + " USDT", T.Big, new Rectangle(leftOf, T.P(110f), Math.Max(0, copyAmountLeft() - leftOf), T.P(32f)), T.Text);
+        T.Txt(g, amount + " USDT", T.Big, new Rectangle(leftOf, T.P(110f), Math.Max(0, CopyAmountLeft() - leftOf), T.P(32f)), T.Text);
         T.Txt(g, L.T("NETWORK"), T.Tiny, new Rectangle(leftOf, T.P(152f), lw, T.P(16f)), T.Faint);
         T.Txt(g, "BNB Smart Chain (BEP20)", T.Small, new Rectangle(leftOf, T.P(170f), lw, T.P(20f)), T.Text);
         T.Txt(g, L.T("TIME LEFT"), T.Tiny, new Rectangle(leftOf, T.P(204f), lw, T.P(16f)), T.Faint);
@@ -898,11 +898,9 @@ internal class BuyForm : Form {
         T.Txt(g, hint, T.Small, new Rectangle(p, T.P(452f), w, ok.Top - T.P(8f) - T.P(452f)), hintColor, Wrap);
     }
 
-    private int W0 { get { return ClientSize.Width; } }
-
-    private int copyAmountLeft()
+    private int CopyAmountLeft()
     {
-        return T.Rtl ? W0 - copyAmount.Right - T.P(6f) : copyAmount.Left - T.P(6f);
+        return T.Rtl ? ClientSize.Width - copyAmount.Right - T.P(6f) : copyAmount.Left - T.P(6f);
     }
 
     private static string Fmt(double v) { return v.ToString("0.######", Melvatec.Inv); }
@@ -911,7 +909,7 @@ internal class BuyForm : Form {
     {
         var savedCode = !orderRenew && passcode != null;
         var d = T.P(64f);
-        var disc = new Rectangle((W0 - d) / 2, T.P(36f), d, d);
+        var disc = new Rectangle((ClientSize.Width - d) / 2, T.P(36f), d, d);
         Color c = refused ? T.Danger : T.Ok;
         T.Fill(g, disc, T.P(32f), T.Mix(c, T.Bg, 0.75f));
         using (var f = new Font(T.Glyph.FontFamily, T.Glyph.Size * 2f))
