@@ -80,10 +80,8 @@ class Dlg : Form {
 
         ClientSize = new Size(W, y + T.P(38) + pad);
         foreach (Control c in Controls) if (c is Btn) T.Mirror(this, c);
-        if (owner0 == null) StartPosition = FormStartPosition.CenterScreen;
+        if (ActiveForm == null) StartPosition = FormStartPosition.CenterScreen;
     }
-
-    private static Form owner0 { get { return Form.ActiveForm; } }
 
     protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); T.DarkTitle(Handle); }
     protected override void OnShown(EventArgs e) { base.OnShown(e); if (input != null) { input.Box.Focus(); input.Box.SelectAll(); } }

@@ -301,11 +301,11 @@ class HomePage : Panel {
     // Policy status and rule, between the recent rows and the launch button;
     // policyR stays empty (no paint) until the first layout.
     if (policyR.Height > 0) {
-      Color hs = T.Dim;
-      string He = policy != null && Policy.Known(policy)
-        ? Policy.Status(policy, out hs) : L.T("Policy strikes: -");
-      T.Txt(g, He, T.Small, new Rectangle(policyR.X, policyR.Y, policyR.Width, T.P(18)),
-        hs, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+      Color sc = T.Dim;
+      string state = policy != null && Policy.Known(policy)
+        ? Policy.Status(policy, out sc) : L.T("Policy strikes: -");
+      T.Txt(g, state, T.Small, new Rectangle(policyR.X, policyR.Y, policyR.Width, T.P(18)),
+        sc, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
       T.Txt(g, Policy.Rule, T.Tiny, new Rectangle(policyR.X, policyR.Y + T.P(21),
         policyR.Width, policyR.Height - T.P(21)), T.Faint,
         TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding);

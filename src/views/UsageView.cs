@@ -365,27 +365,26 @@ internal class UsageView : Painted
     int nh = T.P(32);
     if (note != null)
     {
-      int nwx = w - T.P(24);
-      int nhx = TextRenderer.MeasureText(g, note, T.Small, new Size(nwx, 0), Wrapped).Height;
-      nh = Math.Max(nh, nhx + T.P(14));
+      int tw = w - T.P(24);
+      int th = TextRenderer.MeasureText(g, note, T.Small, new Size(tw, 0), Wrapped).Height;
+      nh = Math.Max(nh, th + T.P(14));
       RectangleF nr = new RectangleF(x, y, w, nh);
       T.Fill(g, nr, T.P(8), T.Mix(nc, T.Elev, 0.86f));
       T.Stroke(g, nr, T.P(8), T.Mix(nc, T.Elev, 0.6f));
-      T.Txt(g, note, T.Small, new Rectangle(x + T.P(12), y + (nh - nhx) / 2, nwx, nhx), nc, Wrapped);
+      T.Txt(g, note, T.Small, new Rectangle(x + T.P(12), y + (nh - th) / 2, tw, th), nc, Wrapped);
     }
     y += nh + T.P(12);
 
     // When a tall note leaves too little room above the footer, pull the figures up by at most
     // 20 pixels.
-    int fade = Math.Min(T.P(20), y + T.P(193) - (Height - T.P(30)));
-    int shift = Math.Max(0, fade);
+    int shift = Math.Max(0, Math.Min(T.P(20), y + T.P(193) - (Height - T.P(30))));
     // The shift comes out of the gaps: first the one below the figures, then the one above
     // them, then the one below the second rule.
-    int from = Math.Min(shift, T.P(10));
-    int to = Math.Min(shift - from, T.P(6));
-    int stop = shift - from - to;
+    int below = Math.Min(shift, T.P(10));
+    int above = Math.Min(shift - below, T.P(6));
+    int underRule = shift - below - above;
     using (Pen p = new Pen(T.Border)) g.DrawLine(p, x, y, x + w, y);
-    y += T.P(14) - to;
+    y += T.P(14) - above;
 
     // This session and all sessions side by side.
     int colw = (w - T.P(24)) / 2, x2 = x + colw + T.P(24);
@@ -395,10 +394,10 @@ internal class UsageView : Painted
       : L.T("THIS SESSION"),
       session, x, y, colw);
     Stats(g, L.T("ALL SESSIONS"), d, x2, y, colw);
-    y += T.P(130) - from;
+    y += T.P(130) - below;
 
     using (Pen p = new Pen(T.Border)) g.DrawLine(p, x, y, x + w, y);
-    y += T.P(12) - stop;
+    y += T.P(12) - underRule;
     T.Txt(g, L.T("SESSION"), T.Tiny, new Rectangle(x, y, colw, T.P(16)), T.Faint, OneLine);
     T.Txt(g, L.T("Ends after 24 h unused"), T.Small,
       new Rectangle(x, y + T.P(17), colw, T.P(20)), T.Text, OneLine);
