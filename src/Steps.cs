@@ -25,11 +25,11 @@ class Steps : Painted {
         index = i; Invalidate();
         if (Changed != null) Changed();
     }
-    int Left0 { get { return T.P(10); } }
-    int Span { get { return Math.Max(1, Width - 2 * T.P(10)); } }
-    float X(int i) { return Left0 + (count < 2 ? 0 : Span * i / (float)(count - 1)); }
+    int Inset { get { return T.P(10); } }
+    int Span { get { return Math.Max(1, Width - 2 * Inset); } }
+    float X(int i) { return Inset + (count < 2 ? 0 : Span * i / (float)(count - 1)); }
     // The track is drawn mirrored in RTL; the pointer is mirrored the same way.
-    int At(int x) { if (T.Rtl) x = Width - x; return count < 2 ? 0 : (int)Math.Round((x - Left0) * (count - 1) / (float)Span); }
+    int At(int x) { if (T.Rtl) x = Width - x; return count < 2 ? 0 : (int)Math.Round((x - Inset) * (count - 1) / (float)Span); }
 
     protected override void OnMouseDown(MouseEventArgs e) {
         Focus();
@@ -57,9 +57,9 @@ class Steps : Painted {
         T.Txt(g, value, T.Bold, new Rectangle(Width - vw, 0, vw, T.P(20)), acc, one | TextFormatFlags.Right);
 
         float y = T.P(36), th = T.P(4);
-        T.Fill(g, new RectangleF(Left0, y - th / 2, Span, th), th / 2, T.Surface);
+        T.Fill(g, new RectangleF(Inset, y - th / 2, Span, th), th / 2, T.Surface);
         if (count > 0) {
-            T.Fill(g, new RectangleF(Left0, y - th / 2, X(index) - Left0, th), th / 2, acc);
+            T.Fill(g, new RectangleF(Inset, y - th / 2, X(index) - Inset, th), th / 2, acc);
             float d = T.P(6);
             for (int i = 0; i < count; i++)
                 T.Fill(g, new RectangleF(X(i) - d / 2, y - d / 2, d, d), d / 2, i <= index ? acc : T.Border);
