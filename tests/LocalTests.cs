@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
-/// <summary>Issue 5: saved passcodes, recent folders, opening Claude Code, the folder picker.</summary>
+/// <summary>Saved passcodes, recent folders, opening Claude Code, the folder picker.</summary>
 public class LocalTests
 {
     static string NewDir() { var d = Path.Combine(Ui.Home, Guid.NewGuid().ToString("N")); Directory.CreateDirectory(d); return d; }
