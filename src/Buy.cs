@@ -790,11 +790,11 @@ internal class BuyForm : Form {
         var amtw = T.W((Melvatec.Str(order, "amount") ?? "") + " USDT", T.Big);
         copyAmount.SetBounds(Math.Min(right - T.P(36f), leftOf + amtw + T.P(10f)), T.P(110f), T.P(36f), T.P(32f));
 
-        var cw2 = T.W(copyAddr.Text, T.Bold) + T.P(54f);
-        addr.SetBounds(p, T.P(314f), w - 2 * p - cw2 - T.P(8f), T.P(42f));
-        copyAddr.SetBounds(right - cw2, T.P(314f), cw2, T.P(42f));
-        code.SetBounds(p, T.P(236f), w - 2 * p - cw2 - T.P(8f), T.P(42f));
-        copyCode.SetBounds(right - cw2, T.P(236f), cw2, T.P(42f));
+        var copyW = T.W(copyAddr.Text, T.Bold) + T.P(54f);
+        addr.SetBounds(p, T.P(314f), w - 2 * p - copyW - T.P(8f), T.P(42f));
+        copyAddr.SetBounds(right - copyW, T.P(314f), copyW, T.P(42f));
+        code.SetBounds(p, T.P(236f), w - 2 * p - copyW - T.P(8f), T.P(42f));
+        copyCode.SetBounds(right - copyW, T.P(236f), copyW, T.P(42f));
         T.Mirror(this, ok, cancel, other, plans, slider, name, copyAmount, addr, copyAddr, code, copyCode);
     }
 

@@ -41,7 +41,7 @@ class MainForm : Form
     volatile bool exiting;
     string pendingFile;                                 // downloaded, waiting for the purchase window to close
     Updater.Info pendingInfo;
-    int minH0;                                          // minimum height with no bar shown
+    int minH;                                           // minimum height with no bar shown
     Action barAgain;
 
     [StructLayout(LayoutKind.Sequential)]
@@ -87,10 +87,10 @@ class MainForm : Form
         Controls.Add(viewport);
         Controls.Add(bar);
 
-        minH0 = MinimumSize.Height;                          // grow with the bar, see below
+        minH = MinimumSize.Height;                           // grow with the bar, see below
         bar.VisibleChanged += (s, e) => MinimumSize = new Size(
-            MinimumSize.Width, Math.Max(minH0, bar.Visible
-                ? Math.Min(minH0 + bar.Height, Screen.FromControl(this).WorkingArea.Height) : minH0));
+            MinimumSize.Width, Math.Max(minH, bar.Visible
+                ? Math.Min(minH + bar.Height, Screen.FromControl(this).WorkingArea.Height) : minH));
         bar.UpdateBtn.Click += (s, e) => DoUpdate();
         bar.Notes.Click += (s, e) => ShowNotes();
         bar.Later.Click += (s, e) => { if (update != null) dismissed = update.Version; bar.Visible = false; };

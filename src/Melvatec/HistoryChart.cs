@@ -196,9 +196,9 @@ class HistoryChart : Painted {
         for (int i = n - 1; i >= 0; i -= every) {
             float tx = plot.X + slot * i + slot / 2f;
             string tl = i == n - 1 ? L.T("Today") : Tick(Days[i]);
-            int lw2 = T.W(tl, T.Tiny) + T.P(4);
-            int lx = (int)Math.Max(0, Math.Min(Width - lw2, tx - lw2 / 2f));
-            T.Txt(g, tl, T.Tiny, new Rectangle(lx, (int)plot.Bottom + T.P(8), lw2, T.P(16)), i == n - 1 ? T.Text : T.Faint, Center);
+            int tlw = T.W(tl, T.Tiny) + T.P(4);
+            int lx = (int)Math.Max(0, Math.Min(Width - tlw, tx - tlw / 2f));
+            T.Txt(g, tl, T.Tiny, new Rectangle(lx, (int)plot.Bottom + T.P(8), tlw, T.P(16)), i == n - 1 ? T.Text : T.Faint, Center);
         }
 
         if (focused >= 0) Tip(g, focused, scale);
