@@ -161,14 +161,14 @@ class HistoryForm : Form
         var now = DateTime.UtcNow;
         if (now.Date > ds[ds.Count - 1].Date)
         {
-            if (refetchedFor != DateTime.UtcNow.Date)
+            if (refetchedFor != now.Date)
             {
-                refetchedFor = DateTime.UtcNow.Date;
+                refetchedFor = now.Date;
                 Fetch(days);
             }
             return;
         }
-        if (ds[ds.Count - 1].Date != DateTime.UtcNow.Date || Math.Abs(ds[ds.Count - 1].Usd - usd) < 1e-9) return;
+        if (ds[ds.Count - 1].Date != now.Date || Math.Abs(ds[ds.Count - 1].Usd - usd) < 1e-9) return;
         ds[ds.Count - 1].Usd = usd;
         if (chart.Message == L.T("No usage in this period yet.") && usd > 0) chart.Set(ds, chart.Daily);
         chart.Changed();
