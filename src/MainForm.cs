@@ -565,7 +565,7 @@ class MainForm : Form
     /// <summary>Keeps removal and rename failures visible instead of updating the list as if they worked.</summary>
     bool Save(Func<List<Melvatec.Saved>, bool> edit)
     {
-        try { Melvatec.EditSaved(edit); return true; }
+        try { var done = false; Melvatec.EditSaved(l => done = edit(l)); return done; }   // false: the edit found nothing to change
         catch { login.SetStatus(L.T("Couldn't save the change on this PC. Try again."), T.Warn); return false; }
     }
 

@@ -86,6 +86,13 @@ public class LocalTests
             menu.Items[2].PerformClick();
             Assert.Equal(new[] { "home 2" }, Melvatec.LoadSaved().Select(s => s.Name));
             Assert.Equal(new[] { "home 2" }, list.Items.Select(i => i.Title));
+
+            // One that another instance removed already: no removal is reported.
+            Melvatec.EditSaved(l => { l.Clear(); return true; });
+            OnModal(Accept);
+            Set(f, "menuItem", list.Items[0]);
+            menu.Items[2].PerformClick();
+            Assert.Equal("Removed \"Home\".", Status(login));
         }
     }
 
